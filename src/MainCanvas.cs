@@ -2564,7 +2564,7 @@ internal partial class MainCanvas : Canvas
         case 3:
             TUWnd2.put(m_iWndBG);
             TUWnd2.put(m_iWndTitleBG);
-            TUWnd.qk(m_iWndTitleLogin, 4, new J_String(LoginID));
+            TUWnd.setString(m_iWndTitleLogin, 4, new J_String(LoginID));
             toAsterString(ref password, LoginPass);
             TUWnd.setString(m_iWndTitleLogin, 5, password);
             TUWnd2.put(m_iWndTitleLogin);

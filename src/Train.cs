@@ -329,16 +329,16 @@ class Train {
 		m_NP = TUJLib.arrayresize(m_NP, i);
 		m_aPaH = TUJLib.arrayresize(m_aPaH, i*16);
 		m_aPaO = TUJLib.arrayresize(m_aPaO, i*16);
-		m_SP = TUJLib.qh(m_SP, i);
+		m_SP = TUJLib.arrayresize(m_SP, i);
 		m_Typ = TUJLib.arrayresize(m_Typ, i);
-		m_Clr = TUJLib.qh(m_Clr, i);
+		m_Clr = TUJLib.arrayresize(m_Clr, i);
 		m_IncomeD = TUJLib.arrayresize(m_IncomeD, i);
 		m_IncomeM = TUJLib.arrayresize(m_IncomeM, i);
 		m_IncomeY = TUJLib.arrayresize(m_IncomeY, i);
-		m_aMY = TUJLib.qh(m_aMY, i*2);
-		m_aMX = TUJLib.qh(m_aMX, i*2);
-		m_aRY = TUJLib.qh(m_aRY, i*2);
-		m_aRX = TUJLib.qh(m_aRX, i*2);
+		m_aMY = TUJLib.arrayresize(m_aMY, i*2);
+		m_aMX = TUJLib.arrayresize(m_aMX, i*2);
+		m_aRY = TUJLib.arrayresize(m_aRY, i*2);
+		m_aRX = TUJLib.arrayresize(m_aRX, i*2);
 	}
 
 	public static void resizeAuto(int i) {
