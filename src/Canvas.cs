@@ -54,26 +54,32 @@ class Canvas : System.Windows.Forms.Form {
 	}
 
 	/// <summary>
-	/// Opens a small modal text box and hands what was typed to processIMEEvent.
+	/// Opens a small text box; Enter hands what was typed to processIMEEvent, Esc drops it.
 	/// </summary>
-	public unsafe void openIME(string title, J_String s) {
+	public void openIME(string title, J_String s) {
 		System.Windows.Forms.Form	f = new System.Windows.Forms.Form();
 		System.Windows.Forms.TextBox	t = new System.Windows.Forms.TextBox();
-		sbyte[]	b = null;
 
-		m_timer.Stop();
 		f.Text = title;
 		f.ClientSize = new System.Drawing.Size(240, 24);
 		t.Dock = System.Windows.Forms.DockStyle.Fill;
 		t.Text = s.ToString();
-		t.KeyDown += (o, e) => { if(e.KeyCode == System.Windows.Forms.Keys.Enter) f.DialogResult = System.Windows.Forms.DialogResult.OK; };
+		t.KeyDown += (o, e) => {
+			if(e.KeyCode == System.Windows.Forms.Keys.Enter) putIME(t.Text);
+			if(e.KeyCode == System.Windows.Forms.Keys.Enter || e.KeyCode == System.Windows.Forms.Keys.Escape) {
+				f.Close();
+				m_iKeypad = 0;
+				Activate();
+			}
+		};
 		f.Controls.Add(t);
-		if(f.ShowDialog(this) == System.Windows.Forms.DialogResult.OK) {
-			b = TUJLib.arrayresize(new J_String(t.Text).getBytes(), new J_String(t.Text).getBytes().Length + 1);
-			fixed(sbyte* p = b) processIMEEvent(p);
-		}
-		m_iKeypad = 0;
-		m_timer.Start();
+		f.Show(this);
+	}
+
+	public unsafe void putIME(string s) {
+		sbyte[]	b = new J_String(s + "\0").getBytes();
+
+		fixed(sbyte* p = b) processIMEEvent(p);
 	}
 
 	public int getKeyBit(System.Windows.Forms.Keys k) {

@@ -10,11 +10,11 @@ class HttpConnection {
 	public byte[] m_ba = null;
 
 	public HttpConnection(J_String header, sbyte[] data) {
-		byte[]	h = (byte[])(System.Array)header.getBytes();
+		sbyte[]	h = header.getBytes();
 
 		m_ba = new byte[h.Length + data.Length];
-		System.Array.Copy(h, m_ba, h.Length);
-		System.Array.Copy(data, 0, m_ba, h.Length, data.Length);
+		System.Buffer.BlockCopy(h, 0, m_ba, 0, h.Length);
+		System.Buffer.BlockCopy(data, 0, m_ba, h.Length, data.Length);
 	}
 
 	public void connect() {
@@ -53,14 +53,16 @@ class InputStream : DataInputStream {
 	/// Fills b as far as the answer goes and returns how many bytes came.
 	/// </summary>
 	public int read(sbyte[] b) {
-		int	n,k;
+		int		n,k;
+		byte[]	a = new byte[b.Length];
 
 		n = 0;
 		while(n < b.Length) {
-			k = m_st.Read((byte[])(System.Array)b, n, b.Length - n);
+			k = m_st.Read(a, n, b.Length - n);
 			if(k <= 0) break;
 			n += k;
 		}
+		System.Buffer.BlockCopy(a, 0, b, 0, n);
 		return(n);
 	}
 }

@@ -32,7 +32,10 @@ class J_String {
 	}
 
 	public J_String(string s) {
-		m_sba = (sbyte[])(System.Array)System.Text.Encoding.UTF8.GetBytes(s);
+		byte[]	b = System.Text.Encoding.UTF8.GetBytes(s);
+
+		m_sba = new sbyte[b.Length];
+		System.Buffer.BlockCopy(b, 0, m_sba, 0, b.Length);
 	}
 
 	public unsafe void op_Assign(sbyte* s) {
@@ -48,6 +51,9 @@ class J_String {
 	}
 
 	public override string ToString() {
-		return(System.Text.Encoding.UTF8.GetString((byte[])(System.Array)m_sba));
+		byte[]	b = new byte[m_sba.Length];
+
+		System.Buffer.BlockCopy(m_sba, 0, b, 0, b.Length);
+		return(System.Text.Encoding.UTF8.GetString(b));
 	}
 }

@@ -209,7 +209,7 @@ internal partial class MainCanvas
             {
                 putMsg(new J_String("No saved game"), 3000);
             }
-            else if (0 != netRequest("save", new J_String(), (sbyte[])(System.Array)System.IO.File.ReadAllBytes("save.dat"), null))
+            else if (0 != netRequest("save", new J_String(), readSave(), null))
             {
                 putMsg(new J_String("Saved to the server"), 3000);
             }
@@ -268,6 +268,13 @@ internal partial class MainCanvas
             repaint();
         }
     }
+    public sbyte[] readSave()
+    {
+        byte[] bytes = System.IO.File.ReadAllBytes("save.dat");
+        sbyte[] result = new sbyte[bytes.Length];
+        System.Buffer.BlockCopy(bytes, 0, result, 0, bytes.Length);
+        return result;
+    }
     public void showRanking()
     {
         System.IO.MemoryStream data = new System.IO.MemoryStream();
@@ -307,7 +314,9 @@ internal partial class MainCanvas
                 sbyte[] by = new sbyte[4096];
                 for (int n = input.read(by); n > 0; n = input.read(by))
                 {
-                    answer.Write((byte[])(System.Array)by, 0, n);
+                    byte[] bytes = new byte[n];
+                    System.Buffer.BlockCopy(by, 0, bytes, 0, n);
+                    answer.Write(bytes, 0, n);
                 }
                 input.close();
                 hc.close();
@@ -478,8 +487,8 @@ internal partial class MainCanvas
         m_iWndPointCmd = createMenu(fs * 5 + m_iDiaSizeY * 7, m_iDiaSizeX * 2, new string[] { "Straight", "Branch" });
         m_iWndFormCmd = createMenu(fs * 5 + m_iDiaSizeY * 7, m_iDiaSizeX * 2, new string[] { "Pass", "1 min", "2 min", "3 min", "5 min", "10 min" });
         m_iWndStationState = TUWnd.create(fs * 5 + m_iDiaSizeY * 7, sub * 2, 0, 0, 4, new string[] { "" });
-        m_iWndTrainList = TUWnd.create(fs * 4, sub * 2, 0, 0, 8, new string[] { "" });
-        m_iWndTrainCmd = createMenu(fs * 4, sub * 4, new string[] { "Place", "Direction", "Reverse", "Follow", "Sell" });
+        m_iWndTrainList = TUWnd.create(fs * 4, w * 3 / 10, 0, 0, 8, new string[] { "" });
+        m_iWndTrainCmd = createMenu(fs * 4, -8, new string[] { "Place", "Direction", "Reverse", "Follow", "Sell" });
         m_iWndTrainState = TUWnd.create(h * 3 / 5, 8, 0, 0, 4, new string[] { "" });
         m_iWndBuyTrain = TUWnd.create(h * 2 / 5, sub, 0, 0, 2, new string[] { "Type", "Colour" });
         m_iWndYesNo = TUWnd.create(h * 3 / 5, w * 2 / 5, 0, 0, 1, new string[] { "Yes", "No" });
@@ -766,6 +775,7 @@ internal partial class MainCanvas
             }
             else if (3 == r && -1 != searchPointIndex())
             {
+                closeMenus();
                 m_bPointDia = 1;
                 m_bPointCmd = 1;
                 renewDiaPos();
@@ -774,7 +784,7 @@ internal partial class MainCanvas
             {
                 putMsg(new J_String(2 == r ? "No rail here" : "No junction here"), 3000);
             }
-            m_bCRail = r < 0 || 0 != m_bPointDia ? 0 : m_bCRail;
+            m_bCRail = r < 0 ? 0 : m_bCRail;
         }
         else if (0 != m_bCTrain)
         {
@@ -820,6 +830,7 @@ internal partial class MainCanvas
             }
             else if (3 == r && -1 != searchFormIndex())
             {
+                closeMenus();
                 m_bFormDia = 1;
                 m_bFormCmd = 1;
                 renewDiaPos();
@@ -828,7 +839,7 @@ internal partial class MainCanvas
             {
                 putMsg(new J_String("No platform here"), 3000);
             }
-            m_bCStation = r < 0 || 0 != m_bFormDia ? 0 : m_bCStation;
+            m_bCStation = r < 0 ? 0 : m_bCStation;
         }
         else if (0 != m_bCTochi)
         {
@@ -941,7 +952,7 @@ internal partial class MainCanvas
         {
             askYesNo(1, "Build the rail for " + m_sqwCost + "?");
         }
-        else if (1 == r && m_iCmdNow >= 5 && -1 == m_iFY)
+        else if (1 == r && m_iCmdNow >= 5 && m_iCmdNow <= 6 && -1 == m_iFY)
         {
             m_iFY = y;
             m_iFX = x;
