@@ -66,6 +66,10 @@ internal partial class MainCanvas
             checkTitleKey();
             break;
         }
+        if (0 != m_sbaKey[4] + m_sbaKey[5] + m_iMouseL + m_iMouseR || 5 < m_iState && m_iState < 11)
+        {
+            repaint();
+        }
         if (-1 == m_iMouseL)
         {
             m_iMouseL = 0;
@@ -262,10 +266,6 @@ internal partial class MainCanvas
                 m_iState = 2;
             }
             break;
-        }
-        if (0 != m_sbaKey[4] + m_sbaKey[5] + m_sbaKey[0] + m_sbaKey[1] + m_sbaKey[2] + m_sbaKey[3] + m_iMouseL + m_iMouseR || 5 < m_iState && m_iState < 11)
-        {
-            repaint();
         }
     }
     public sbyte[] readSave()
@@ -801,6 +801,8 @@ internal partial class MainCanvas
             else if (2 == r)
             {
                 m_bTrain = 1;
+                m_iTrainS = 0;
+                m_iTrainC = 0;
                 putTrainList();
                 TUWnd.swapTextColor(m_iWndTrainList, m_iTrainC);
             }

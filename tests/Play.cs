@@ -8,10 +8,13 @@ using Xunit;
 class Play
 {
     public const int Up = 1 << 17, Down = 1 << 19, Left = 1 << 16, Right = 1 << 18, Select = 1 << 20, Cancel = 1 << 21;
-    public MainCanvas mc = new MainCanvas();
+    public const int Rail = 0, Train = 1, Station = 2, Land = 3, Function = 4;
+    public MainCanvas mc;
 
     public Play()
     {
+        DJFont.m_iScr = 0;
+        mc = new MainCanvas();
         System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetTempPath());
         while (2 != mc.m_iState)
         {
@@ -31,13 +34,101 @@ class Play
         }
     }
 
-    /// <summary>Title, Start, New game: a new map in state 11.</summary>
+    /// <summary>Title, Start, New game: a new map in state 11, with plain land around the middle.</summary>
     public void NewGame()
     {
-        Keys(Select, Select);
+        Pick(mc.m_iWndTitleMenu, 0);
+        Pick(mc.m_iWndTitleHajime, 0);
         while (11 != mc.m_iState)
         {
             mc.frame();
+        }
+        for (int y = 76; y < 100; y++)
+        {
+            for (int x = 76; x < 110; x++)
+            {
+                mc.setMapTyp(y, x, 2);
+                mc.m_sbaMapVal[y * 176 + x] = 0;
+            }
+        }
+    }
+
+    /// <summary>Moves the cursor of a menu to item i and selects it.</summary>
+    public void Pick(int wnd, int i)
+    {
+        while (TUWnd2.m_ia2Pos[wnd] < i)
+        {
+            Keys(Down);
+        }
+        while (TUWnd2.m_ia2Pos[wnd] > i)
+        {
+            Keys(Up);
+        }
+        Keys(Select);
+    }
+
+    /// <summary>Select on the map, then item i of the Cmd menu and item sub of its submenu.</summary>
+    public void Cmd(int i, int sub)
+    {
+        Keys(Select);
+        Pick(mc.m_iWndCmd, i);
+        Pick(new int[] { mc.m_iWndCRail, mc.m_iWndCTrain, mc.m_iWndCStation, mc.m_iWndCTochi, mc.m_iWndCFunc }[i], sub);
+    }
+
+    public void MoveTo(int y, int x)
+    {
+        while (mc.m_swa[4] != y || mc.m_swa[5] != x)
+        {
+            Keys(mc.m_swa[4] < y ? Up : mc.m_swa[4] > y ? Down : mc.m_swa[5] < x ? Right : Left);
+        }
+    }
+
+    /// <summary>Rail, Build from one cell to another, Yes, and the end of building.</summary>
+    public void LayRail(int y0, int x0, int y1, int x1)
+    {
+        MoveTo(y0, x0);
+        Cmd(Rail, 0);
+        MoveTo(y1, x1);
+        Keys(Select, Select, Cancel);
+    }
+
+    public void BuildStation(int y, int x)
+    {
+        MoveTo(y, x);
+        Cmd(Station, 0);
+        Keys(Select, Cancel, Cancel);
+    }
+
+    /// <summary>Train, Buy with the first type, then List, the train, Place at a cell heading (vy, vx).</summary>
+    public int BuyAndPlace(int y, int x, int vy, int vx)
+    {
+        Cmd(Train, 0);
+        Keys(Select);
+        int no = mc.m_iTrainS + mc.m_iTrainC;
+        Pick(mc.m_iWndCTrain, 1);
+        while (mc.m_iTrainS + mc.m_iTrainC != no)
+        {
+            Keys(Down);
+        }
+        Keys(Select);
+        Pick(mc.m_iWndTrainCmd, 0);
+        MoveTo(y, x);
+        Keys(Select);
+        while (mc.getVY(mc.m_iArrow) != vy || mc.getVX(mc.m_iArrow) != vx)
+        {
+            Keys(Right);
+        }
+        Keys(Select);
+        return global::Train.toIndex(no);
+    }
+
+    /// <summary>Runs the game clock as the frame does, a game minute at a time.</summary>
+    public void Run(int minutes)
+    {
+        for (int i = 0; i < minutes; i++)
+        {
+            mc.m_iNextCount = mc.m_iNextCount + 60000;
+            mc.m_iNextCount = mc.m_iNextCount - mc.nextFrame(mc.m_iNextCount);
         }
     }
 }
