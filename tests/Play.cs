@@ -15,7 +15,9 @@ class Play
     {
         DJFont.m_iScr = 0;
         mc = new MainCanvas();
-        System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetTempPath());
+        string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+        System.IO.Directory.CreateDirectory(dir);
+        System.IO.Directory.SetCurrentDirectory(dir);
         while (2 != mc.m_iState)
         {
             mc.frame();
@@ -56,13 +58,9 @@ class Play
     /// <summary>Moves the cursor of a menu to item i and selects it.</summary>
     public void Pick(int wnd, int i)
     {
-        while (TUWnd2.m_ia2Pos[wnd] < i)
+        for (int k = 0; k < 50 && TUWnd2.m_ia2Pos[wnd] != i; k++)
         {
-            Keys(Down);
-        }
-        while (TUWnd2.m_ia2Pos[wnd] > i)
-        {
-            Keys(Up);
+            Keys(TUWnd2.m_ia2Pos[wnd] < i ? Down : Up);
         }
         Keys(Select);
     }
@@ -77,7 +75,7 @@ class Play
 
     public void MoveTo(int y, int x)
     {
-        while (mc.m_swa[4] != y || mc.m_swa[5] != x)
+        for (int k = 0; k < 400 && (mc.m_swa[4] != y || mc.m_swa[5] != x); k++)
         {
             Keys(mc.m_swa[4] < y ? Up : mc.m_swa[4] > y ? Down : mc.m_swa[5] < x ? Right : Left);
         }
@@ -106,7 +104,7 @@ class Play
         Keys(Select);
         int no = mc.m_iTrainS + mc.m_iTrainC;
         Pick(mc.m_iWndCTrain, 1);
-        while (mc.m_iTrainS + mc.m_iTrainC != no)
+        for (int k = 0; k < 50 && mc.m_iTrainS + mc.m_iTrainC != no; k++)
         {
             Keys(Down);
         }
@@ -114,7 +112,7 @@ class Play
         Pick(mc.m_iWndTrainCmd, 0);
         MoveTo(y, x);
         Keys(Select);
-        while (mc.getVY(mc.m_iArrow) != vy || mc.getVX(mc.m_iArrow) != vx)
+        for (int k = 0; k < 8 && (mc.getVY(mc.m_iArrow) != vy || mc.getVX(mc.m_iArrow) != vx); k++)
         {
             Keys(Right);
         }

@@ -10,7 +10,7 @@ public class TrainTest
     static void OpenTrain(Play p, int no)
     {
         p.Cmd(Play.Train, 1);
-        while (p.mc.m_iTrainS + p.mc.m_iTrainC != no)
+        for (int k = 0; k < 50 && p.mc.m_iTrainS + p.mc.m_iTrainC != no; k++)
         {
             p.Keys(p.mc.m_iTrainS + p.mc.m_iTrainC < no ? Play.Down : Play.Up);
         }
@@ -44,7 +44,7 @@ public class TrainTest
         Assert.Equal(0x4000, Train.m_aRN[n * 2] & 0x4000);
         OpenTrain(p, 0);
         p.Pick(p.mc.m_iWndTrainCmd, 1);
-        while (p.mc.getVX(p.mc.m_iArrow) != -1)
+        for (int k = 0; k < 8 && p.mc.getVX(p.mc.m_iArrow) != -1; k++)
         {
             p.Keys(Play.Right);
         }
