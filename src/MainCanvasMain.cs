@@ -493,9 +493,9 @@ internal partial class MainCanvas
         m_iWndBuyTrain = TUWnd.create(h * 2 / 5, sub, 0, 0, 2, new string[] { "Type", "Colour" });
         m_iWndYesNo = TUWnd.create(h * 3 / 5, w * 2 / 5, 0, 0, 1, new string[] { "Yes", "No" });
         m_iWndRank = TUWnd.create(h / 4, w / 4, w / 2, 0, 3, new string[] { "Fund", "Assets", "Total" });
-        m_iWndEntryMain = TUWnd.create(h / 4, w / 4, w / 2, 0, 2, new string[] { "Ranking entry", "" });
+        m_iWndEntryMain = TUWnd.create(0, 0, w, h, 2, new string[] { "Ranking entry: choose a nickname and send it", "" });
         m_iWndEntryCmd = createMenu(h / 2, w / 4, new string[] { "Nickname", "Send" });
-        m_iWndRankResultMain = TUWnd.create(fs, w / 4, w / 2, 0, 11, new string[] { "Ranking" });
+        m_iWndRankResultMain = TUWnd.create(0, 0, w, h, 11, new string[] { "Ranking" });
         m_iWndRankResultCmd = createMenu(h - fs * 3, w / 4, new string[] { "Back" });
         m_sNickName = new J_String();
         m_iDiaPS = 1;
