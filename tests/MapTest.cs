@@ -2,11 +2,6 @@ using Xunit;
 
 public class MapTest
 {
-    static string Text(int wnd, int i)
-    {
-        return TUW_Text.m_s[TUWnd.getText(wnd, i)].ToString();
-    }
-
     [Fact]
     public void TitleMenusOpenTheirMenusAndCancelGoesBack()
     {
@@ -21,7 +16,7 @@ public class MapTest
         Assert.Equal(3, p.mc.m_iState);
         p.Pick(p.mc.m_iWndTitleHajime, 1);
         Assert.Equal(2, p.mc.m_iState);
-        Assert.Equal("No saved game", Text(p.mc.m_iWndMsg, 0));
+        Assert.Equal("No saved game", Play.Text(p.mc.m_iWndMsg, 0));
     }
 
     [Fact]
@@ -37,12 +32,12 @@ public class MapTest
             houses += p.mc.m_sbaMapTyp[i] >= 7 ? 1 : 0;
         }
         Assert.True(forests > 1000 && houses >= 128);
-        Assert.Equal("1970/04/01", Text(p.mc.m_iWndDate, 0));
-        Assert.Equal("00:00:00", Text(p.mc.m_iWndTime, 0));
-        Assert.Equal("Fund 5,000,000", Text(p.mc.m_iWndFund, 0));
+        Assert.Equal("1970/04/01", Play.Text(p.mc.m_iWndDate, 0));
+        Assert.Equal("00:00:00", Play.Text(p.mc.m_iWndTime, 0));
+        Assert.Equal("Fund 5,000,000", Play.Text(p.mc.m_iWndFund, 0));
         p.Run(24 * 60 + 61);
-        Assert.Equal("1970/04/02", Text(p.mc.m_iWndDate, 0));
-        Assert.Equal("01:01:00", Text(p.mc.m_iWndTime, 0));
+        Assert.Equal("1970/04/02", Play.Text(p.mc.m_iWndDate, 0));
+        Assert.Equal("01:01:00", Play.Text(p.mc.m_iWndTime, 0));
     }
 
     [Fact]

@@ -24,6 +24,11 @@ class Play
         }
     }
 
+    public static string Text(int wnd, int i)
+    {
+        return TUW_Text.m_s[TUWnd.getText(wnd, i)].ToString();
+    }
+
     /// <summary>Presses each key for one frame and lets it go for the next.</summary>
     public void Keys(params int[] keys)
     {

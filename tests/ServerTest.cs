@@ -35,9 +35,16 @@ public class ServerTest : System.IDisposable
         }
     }
 
-    static string Text(int wnd, int i)
+    /// <summary>A new game one minute before the end of time, with the given fund, run to its end.</summary>
+    static Play End(long fund)
     {
-        return TUW_Text.m_s[TUWnd.getText(wnd, i)].ToString();
+        Play p = new Play();
+        p.NewGame();
+        p.mc.m_la[0] = 165542400000L - 60000;
+        p.mc.m_la[1] = fund;
+        p.mc.m_dwLastRefresh = 0;
+        p.mc.frame();
+        return p;
     }
 
     static void Login(Play p, string id, string pass)
@@ -62,13 +69,13 @@ public class ServerTest : System.IDisposable
         Play q = new Play();
         Login(q, "bob", "bad");
         Assert.Equal(5, q.mc.m_iState);
-        Assert.Equal("Refused: wrong ID or password, or nothing saved", Text(q.mc.m_iWndMsg, 0));
+        Assert.Equal("Refused: wrong ID or password, or nothing saved", Play.Text(q.mc.m_iWndMsg, 0));
         server.Kill();
         server.WaitForExit();
         Play r = new Play();
         Login(r, "bob", "pw1");
         Assert.Equal(5, r.mc.m_iState);
-        Assert.Equal("No server", Text(r.mc.m_iWndMsg, 0));
+        Assert.Equal("No server", Play.Text(r.mc.m_iWndMsg, 0));
     }
 
     [Fact]
@@ -81,9 +88,9 @@ public class ServerTest : System.IDisposable
         p.Pick(p.mc.m_iWndCFunc, 7);
         Login(p, "amy", "pw");
         p.Pick(p.mc.m_iWndTitleSonotaB, 1);
-        Assert.Equal("Refused: wrong ID or password, or nothing saved", Text(p.mc.m_iWndMsg, 0));
+        Assert.Equal("Refused: wrong ID or password, or nothing saved", Play.Text(p.mc.m_iWndMsg, 0));
         p.Pick(p.mc.m_iWndTitleSonotaB, 0);
-        Assert.Equal("Saved to the server", Text(p.mc.m_iWndMsg, 0));
+        Assert.Equal("Saved to the server", Play.Text(p.mc.m_iWndMsg, 0));
         byte[] saved = System.IO.File.ReadAllBytes("save.dat");
         System.IO.File.Delete("save.dat");
         p.Pick(p.mc.m_iWndTitleSonotaB, 1);
@@ -93,34 +100,24 @@ public class ServerTest : System.IDisposable
     [Fact]
     public void EndOfTimeShowsTheResultAndABeatenStartEntersTheRanking()
     {
-        Play p = new Play();
-        p.NewGame();
-        p.mc.m_la[0] = 165542400000L - 60000;
-        p.mc.m_la[1] = 9000000;
-        p.mc.m_dwLastRefresh = 0;
-        p.mc.frame();
+        Play p = End(9000000);
         Assert.Equal(12, p.mc.m_iState);
-        Assert.Equal("9,000,000", Text(p.mc.m_iWndRank, 5));
+        Assert.Equal("9,000,000", Play.Text(p.mc.m_iWndRank, 5));
         p.Keys(Play.Select);
         Assert.Equal(13, p.mc.m_iState);
         p.mc.putIME("carol");
         p.mc.frame();
         p.Pick(p.mc.m_iWndEntryCmd, 1);
         Assert.Equal(15, p.mc.m_iState);
-        Assert.Equal("1. carol 9000000", Text(p.mc.m_iWndRankResultMain, 1));
+        Assert.Equal("1. carol 9000000", Play.Text(p.mc.m_iWndRankResultMain, 1));
         p.Keys(Play.Select);
         Assert.Equal(2, p.mc.m_iState);
-        Play q = new Play();
-        q.NewGame();
-        q.mc.m_la[0] = 165542400000L - 60000;
-        q.mc.m_la[1] = 1000000;
-        q.mc.m_dwLastRefresh = 0;
-        q.mc.frame();
+        Play q = End(1000000);
         Assert.Equal(14, q.mc.m_iState);
         q.Keys(Play.Select);
         q.Pick(q.mc.m_iWndTitleMenu, 1);
         q.Pick(q.mc.m_iWndTitleSonotaA, 1);
         Assert.Equal(15, q.mc.m_iState);
-        Assert.Equal("1. carol 9000000", Text(q.mc.m_iWndRankResultMain, 1));
+        Assert.Equal("1. carol 9000000", Play.Text(q.mc.m_iWndRankResultMain, 1));
     }
 }

@@ -2,11 +2,6 @@ using Xunit;
 
 public class StationTest
 {
-    static string Text(int wnd, int i)
-    {
-        return TUW_Text.m_s[TUWnd.getText(wnd, i)].ToString();
-    }
-
     [Fact]
     public void StationBesideARailGetsAPlatformAndRemovingItTakesThePlatformAway()
     {
@@ -43,7 +38,7 @@ public class StationTest
         p.MoveTo(84, 100);
         p.Cmd(Play.Station, 0);
         Assert.Equal(0, p.mc.m_bYesNo);
-        Assert.Equal("Can't build a station here", Text(p.mc.m_iWndMsg, 0));
+        Assert.Equal("Can't build a station here", Play.Text(p.mc.m_iWndMsg, 0));
     }
 
     [Fact]
@@ -67,8 +62,8 @@ public class StationTest
         Station.m_PTM[0] = 7;
         Station.m_PDO[0] = 3;
         p.Keys(Play.Right);
-        Assert.Equal("Riders this month 7", Text(p.mc.m_iWndStationState, 3));
-        Assert.Equal("Waiting 0 home, 3 office", Text(p.mc.m_iWndStationState, 1));
+        Assert.Equal("Riders this month 7", Play.Text(p.mc.m_iWndStationState, 3));
+        Assert.Equal("Waiting 0 home, 3 office", Play.Text(p.mc.m_iWndStationState, 1));
         p.Keys(Play.Cancel);
         Assert.Equal(0, p.mc.m_bFormDia);
     }

@@ -2,11 +2,6 @@ using Xunit;
 
 public class TrainTest
 {
-    static string Text(int wnd, int i)
-    {
-        return TUW_Text.m_s[TUWnd.getText(wnd, i)].ToString();
-    }
-
     static void OpenTrain(Play p, int no)
     {
         p.Cmd(Play.Train, 1);
@@ -26,7 +21,7 @@ public class TrainTest
         p.Cmd(Play.Train, 0);
         Assert.Equal(1, p.mc.m_bBuyTrain);
         p.Keys(Play.Up, Play.Up, Play.Right, Play.Right, Play.Down, Play.Right, Play.Right, Play.Up, Play.Up, Play.Up);
-        Assert.Equal("R 255 [G 3] B 0", Text(p.mc.m_iWndBuyTrain, 3));
+        Assert.Equal("R 255 [G 3] B 0", Play.Text(p.mc.m_iWndBuyTrain, 3));
         p.Keys(Play.Select);
         Assert.Equal(2, Train.m_Typ[0]);
         Assert.Equal(0xFF0300, Train.m_Clr[0]);
@@ -78,21 +73,21 @@ public class TrainTest
         p.Pick(p.mc.m_iWndCTrain, 0);
         p.Keys(Play.Select);
         p.Pick(p.mc.m_iWndCTrain, 1);
-        Assert.Equal("No.1  type 0  not placed  0", Text(p.mc.m_iWndTrainList, 1));
-        Assert.Equal("No.2  ---", Text(p.mc.m_iWndTrainList, 2));
+        Assert.Equal("No.1  type 0  not placed  0", Play.Text(p.mc.m_iWndTrainList, 1));
+        Assert.Equal("No.2  ---", Play.Text(p.mc.m_iWndTrainList, 2));
         for (int i = 0; i < 9; i++)
         {
             p.Keys(Play.Down);
         }
         Assert.Equal(2, p.mc.m_iTrainS);
-        Assert.Equal("No.9  ---", Text(p.mc.m_iWndTrainList, 7));
+        Assert.Equal("No.9  ---", Play.Text(p.mc.m_iWndTrainList, 7));
         for (int i = 0; i < 8; i++)
         {
             p.Keys(Play.Up);
         }
         p.Keys(Play.Select);
         Assert.Equal(1, p.mc.m_iTrainNo);
-        Assert.Equal("No.1  type 0  400 km/h top", Text(p.mc.m_iWndTrainState, 0));
+        Assert.Equal("No.1  type 0  400 km/h top", Play.Text(p.mc.m_iWndTrainState, 0));
     }
 
     [Fact]
