@@ -1011,6 +1011,7 @@ internal partial class MainCanvas
             break;
         case 7:
             sellTrain(n);
+            m_bTrainLock = 0;
             m_iTrainNo = -1;
             m_bTrainCmd = 0;
             putTrainList();
