@@ -254,6 +254,10 @@ internal partial class MainCanvas
                 {
                     showRanking();
                 }
+                else
+                {
+                    m_iState = 2;
+                }
             }
             else if (r < 0)
             {
@@ -287,6 +291,10 @@ internal partial class MainCanvas
                 TUWnd.setString(m_iWndRankResultMain, 1 + i, new J_String((1 + i) + ". " + lines[i]));
             }
             m_iState = 15;
+        }
+        else if (7 != m_iState)
+        {
+            m_iState = 2;
         }
     }
     public unsafe byte netRequest(string cmd, J_String prm, sbyte[] data, System.IO.Stream answer)

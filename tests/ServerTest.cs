@@ -76,6 +76,9 @@ public class ServerTest : System.IDisposable
         Login(r, "bob", "pw1");
         Assert.Equal(5, r.mc.m_iState);
         Assert.Equal("No server", Play.Text(r.mc.m_iWndMsg, 0));
+        r.Keys(Play.Cancel);
+        r.Pick(r.mc.m_iWndTitleSonotaA, 1);
+        Assert.Equal(2, r.mc.m_iState);
     }
 
     [Fact]
