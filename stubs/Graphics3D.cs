@@ -1,22 +1,18 @@
 // Stand-in for the 3D renderer and its API (Graphics3D, Primitive, Group, Transform, Light, Vector3D): a renderer is not rebuilt.
 /// <summary>
-/// Takes the scene and draws nothing; it counts what it was given until flushBuffer.
+/// Takes the scene and draws nothing; it counts the objects it was given.
 /// </summary>
 class Graphics3D {
 
 	public int m_iObjects = 0;
-	public int m_iLights = 0;
-	public Transform m_trans = null;
 
 	public void setParallelView(int w, int h) {
 	}
 
 	public void setTransform(Transform t) {
-		m_trans = t;
 	}
 
 	public void addLight(Light l, Transform t) {
-		m_iLights++;
 	}
 
 	public void renderObject3D(object o, Transform t) {
@@ -24,7 +20,6 @@ class Graphics3D {
 	}
 
 	public void flushBuffer() {
-		m_iLights = 0;
 	}
 }
 
