@@ -70,6 +70,7 @@ class Canvas : System.Windows.Forms.Form {
 				f.Close();
 				m_iKeypad = 0;
 				Activate();
+				Focus();
 			}
 		};
 		f.Controls.Add(t);

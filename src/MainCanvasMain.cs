@@ -196,6 +196,7 @@ internal partial class MainCanvas
             break;
         case 6:
             m_iState = 5;
+            repaint();
             if (0 != netRequest("login", new J_String(), new sbyte[0], null))
             {
                 m_bLogin = 1;
@@ -1242,7 +1243,10 @@ internal partial class MainCanvas
         if (0 == s)
         {
             putRail2D(getRYfromMYC(m_iFY), getRXfromMXC(m_iFX), getRYfromMYC(m_iFY + vy * k), getRXfromMXC(m_iFX + vx * k), m_sqwCost < 0 ? 16711680 : 16776960);
-            putMsg(new J_String(m_sqwCost < 0 ? "Can't build here" : "Cost " + m_sqwCost), 100000);
+            if (0 == m_bYesNo)
+            {
+                putMsg(new J_String(m_sqwCost < 0 ? "Can't build here" : "Cost " + m_sqwCost), 100000);
+            }
         }
         else if (m_sqwCost >= 0)
         {
@@ -1304,7 +1308,10 @@ internal partial class MainCanvas
             if (-1 != m_iFY)
             {
                 selectRegion(m_iFY, m_iFX, m_swa[4], m_swa[5], m_iFT);
-                putMsg(new J_String((-1 == m_iFT ? "Cost " + m_sqwCost : "Price " + m_sqwCost * 95 / 100)), 100000);
+                if (0 == m_bYesNo)
+                {
+                    putMsg(new J_String((-1 == m_iFT ? "Cost " + m_sqwCost : "Price " + m_sqwCost * 95 / 100)), 100000);
+                }
             }
             m_tug.setColor(16776960);
             g.drawRect(getSXfromMX(m_swa[5]), getPYfromMY(m_swa[4]) - m_iBlockSize, m_iBlockSize, m_iBlockSize);

@@ -50,6 +50,7 @@ public class LandTest
         }
         Assert.True(built > 0);
         Station.m_PLM[0] = 100;
+        p.mc.setMapVal(88 * 176 + 88, 0);
         long assets = p.mc.m_la[3];
         for (p.mc.m_swa[0] = 0; p.mc.RndMap[p.mc.m_swa[0]] != 88 * 176 + 88; p.mc.m_swa[0]++)
         {
