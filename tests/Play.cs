@@ -11,6 +11,18 @@ class Play
     public const int Rail = 0, Train = 1, Station = 2, Land = 3, Function = 4;
     public MainCanvas mc;
 
+    /// <summary>
+    /// GDI+ starts without the display: with one, it opens and closes a connection of its own for the dpi,
+    /// and under load Xvfb can drop the window's connection that follows at once.
+    /// </summary>
+    static Play()
+    {
+        string display = System.Environment.GetEnvironmentVariable("DISPLAY");
+        System.Environment.SetEnvironmentVariable("DISPLAY", null);
+        new System.Drawing.Bitmap(1, 1).Dispose();
+        System.Environment.SetEnvironmentVariable("DISPLAY", display);
+    }
+
     public Play()
     {
         DJFont.m_iScr = 0;
