@@ -43,7 +43,11 @@ class Bunki {
 	}
 
 	public static byte isStraight(int[] yx, int t) {
-		return(isStraight(searchIndex(yx), t));
+		int	n;
+
+		n = searchIndex(yx);
+		if(n == -1) return(1);
+		return(isStraight(n, t));
 	}
 
 	public static byte isStraight(int n, int t) {

@@ -2188,7 +2188,7 @@ internal partial class MainCanvas : Canvas
     {
         for (int n = 0; n < Train.size(); n++)
         {
-            if (getMfU(Train.m_aMY[n * 2]) == y && getMfU(Train.m_aMX[n * 2]) == x)
+            if (Train.m_aMY[n * 2] == y && Train.m_aMX[n * 2] == x)
             {
                 return n;
             }
@@ -3119,6 +3119,7 @@ internal partial class MainCanvas : Canvas
         }
         catch (System.Exception)
         {
+            throw;
         }
     }
     public void readDIS(DataInputStream dis, int[] v)
@@ -3132,6 +3133,7 @@ internal partial class MainCanvas : Canvas
         }
         catch (System.Exception)
         {
+            throw;
         }
     }
     public void readDIS(DataInputStream dis, short[] v)
@@ -3145,6 +3147,7 @@ internal partial class MainCanvas : Canvas
         }
         catch (System.Exception)
         {
+            throw;
         }
     }
     public void readDIS(DataInputStream dis, sbyte[] v)
@@ -3158,6 +3161,7 @@ internal partial class MainCanvas : Canvas
         }
         catch (System.Exception)
         {
+            throw;
         }
     }
     public long[] readDISAry(DataInputStream dis, long[] v)
@@ -3401,6 +3405,7 @@ internal partial class MainCanvas : Canvas
         }
         catch (System.Exception)
         {
+            throw;
         }
     }
     public void setSaveAry(MTP[] mtpa)

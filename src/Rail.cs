@@ -60,6 +60,7 @@ class Rail {
 		int[]	na = null;
 
 		na = getRailAll(y, x);
+		if(na == null) return;
 		for(i=0; i<na.Length; i++) {
 			division(na[i], y, x);
 		}
@@ -405,6 +406,7 @@ class Rail {
 
 		j = 0;
 		for(i=0; i<size(); i++) {
+			if(isValid(i) == 0) continue;
 			if(m_iFY[i] == yx[0] && m_iFX[i] == yx[1]) {
 				na[j] = i | 0x4000;
 				j++;

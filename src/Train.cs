@@ -548,7 +548,7 @@ class Train {
 	public static void setRP(int n, int rb, int y, int x) {
 		int i;
 		i = n * 2;
-		m_aRP[i] = Rail.getPos(rb ^ 0x4000, y, x);
+		m_aRP[i] = Rail.getPos(rb ^ 0x4000, y, x) * 1152L * 1000L * 250L;
 		Rail.searchNext(rb);
 	}
 

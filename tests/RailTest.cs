@@ -71,6 +71,28 @@ public class RailTest
         Assert.Equal(1, Bunki.isStraight(b, (slot + 1) % 48));
         p.Pick(p.mc.m_iWndPointCmd, 0);
         Assert.Equal(1, Bunki.isStraight(b, slot));
+        Assert.Equal(1, Bunki.isStraight(new int[] { C(80), C(80) }, 0));
+        Rail.division((short)C(80), (short)C(80));
+    }
+
+    [Fact]
+    public void RemovingTheCellBesideAJoinLeavesADeadEndThatTurnsTheTrain()
+    {
+        Play p = new Play();
+        p.NewGame();
+        p.LayRail(88, 84, 88, 88);
+        p.LayRail(88, 88, 88, 94);
+        p.MoveTo(88, 89);
+        p.Cmd(Play.Rail, 1);
+        p.Keys(Play.Select, Play.Cancel, Play.Cancel);
+        Assert.Equal(1, Rail.isStop(0));
+        int n = p.BuyAndPlace(88, 86, 0, 1);
+        int head = Train.m_aRN[n * 2];
+        for (int i = 0; i < 30 && head == Train.m_aRN[n * 2]; i++)
+        {
+            p.Run(1);
+        }
+        Assert.Equal(0x4000, head ^ Train.m_aRN[n * 2]);
     }
 
     [Fact]

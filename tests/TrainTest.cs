@@ -37,6 +37,10 @@ public class TrainTest
         p.LayRail(88, 80, 88, 100);
         int n = p.BuyAndPlace(88, 90, 0, 1);
         Assert.Equal(0x4000, Train.m_aRN[n * 2] & 0x4000);
+        long centred = Train.m_aRP[n * 2];
+        Train.setRP(n, Train.m_aRN[n * 2] ^ 0x4000, 88 * 64 + 32, 90 * 64 + 32);
+        Assert.Equal(centred + 9100800000L, Train.m_aRP[n * 2]);
+        Train.m_aRP[n * 2] = centred;
         OpenTrain(p, 0);
         p.Pick(p.mc.m_iWndTrainCmd, 1);
         for (int k = 0; k < 8 && p.mc.getVX(p.mc.m_iArrow) != -1; k++)
@@ -52,6 +56,7 @@ public class TrainTest
         Assert.Equal(1, p.mc.m_bTrainLock);
         p.Run(5);
         p.mc.frame();
+        Assert.Equal(n, p.mc.getMapTrain(Train.m_aMY[n * 2], Train.m_aMX[n * 2]));
         Assert.Equal(Train.getRCX(n) / 64, p.mc.m_swa[5]);
         p.Keys(Play.Cancel);
         Assert.Equal(0, p.mc.m_bTrainLock);
