@@ -279,12 +279,12 @@ class Train {
 			// end is strictly inside a new one.
 			if(y * 64 == m_aRY[n * 2 + i] || x * 64 == m_aRX[n * 2 + i]) continue;
 	
-			int i2 = m_aMY[n * 2 + i];
+			int y2 = m_aMY[n * 2 + i];
 			int x2 = m_aMX[n * 2 + i];
-			m_aMY[n * 2 + i] = (short)y;
-			m_aMX[n * 2 + i] = (short)x;
+			m_aMY[n * 2 + i] = y;
+			m_aMX[n * 2 + i] = x;
 	
-			if(i2 != m_aMY[n * 2 + i] || x2 != m_aMX[n * 2 + i]) r = 1;
+			if(y2 != m_aMY[n * 2 + i] || x2 != m_aMX[n * 2 + i]) r = 1;
 
 		}
 		return(r);
@@ -362,7 +362,7 @@ class Train {
 
 			j = m_SP[i];
 			if(j < 0) {
-				if(-j < ms) ms = -j; else ms = ms;
+				if(-j < ms) ms = -j;
 				continue;
 			}
 
@@ -374,10 +374,7 @@ class Train {
 				j = m_SP[i];
 			}
 
-			long sd;
-			if(m_aRP[i * 2] < m_NP[i]) sd = m_aRP[i * 2]; else sd = m_NP[i];
-
-			m = sd;
+			if(m_aRP[i * 2] < m_NP[i]) m = m_aRP[i * 2]; else m = m_NP[i];
 			if(m <= 0) {
 				return(0);
 			}
@@ -391,10 +388,10 @@ class Train {
 				continue;
 			}
 
-			if(l / k < ms) ms = l / k; else ms = ms;
+			if(l / k < ms) ms = l / k;
 			// q = 2*k*m + j^2 compares the square of the speed reachable after braking distance m
 			// with the speed after ms steps of acceleration.
-			q = m * 2L * k + (long)j * (long)j;
+			q = m * 2L * k + (long)j * j;
 			h = ms * k + j;
 			h *= h;
 
@@ -405,8 +402,8 @@ class Train {
 
 			// Steps s = (sqrt(q) - j)/k while accelerating, with at least 1 step so time always
 			// moves forward.
-			float f = (float)((double)TUJLib.sqrt_f(q) - (float)j);
-			int s = (int)((double)f / (double)(float)k);
+			float f = TUJLib.sqrt_f(q) - j;
+			int s = (int)((double)f / k);
 			if(1 > s) ms = 1; else ms = s;
 		}
 		return(ms);
