@@ -238,12 +238,12 @@ internal partial class MainCanvas : Canvas
     }
     public int m_strlen(sbyte[] str)
     {
-        int iIx = 0;
-        while (iIx < str.Length && str[iIx] != 0)
+        int length = 0;
+        while (length < str.Length && str[length] != 0)
         {
-            iIx = 1 + iIx;
+            length = 1 + length;
         }
-        return iIx;
+        return length;
     }
     public int RND_get(int n)
     {
@@ -431,7 +431,7 @@ internal partial class MainCanvas : Canvas
     }
     public int pow_2(int n)
     {
-        int iLdx = 1;
+        int value = 1;
         while (true)
         {
             n += -1;
@@ -439,9 +439,9 @@ internal partial class MainCanvas : Canvas
             {
                 break;
             }
-            iLdx = iLdx * 2;
+            value = value * 2;
         }
-        return iLdx;
+        return value;
     }
     public int pow_2_8(int n)
     {
@@ -515,9 +515,9 @@ internal partial class MainCanvas : Canvas
     }
     public void toASBFromBit(sbyte[] asb, int i, int bt)
     {
-        for (int iStx = 0; iStx < 8; iStx++)
+        for (int bit = 0; bit < 8; bit++)
         {
-            asb[i + iStx] = (sbyte)toBitFromByte(bt, iStx);
+            asb[i + bit] = (sbyte)toBitFromByte(bt, bit);
         }
     }
     public int toBitFromByte(int bt, int i)
@@ -717,8 +717,8 @@ internal partial class MainCanvas : Canvas
     }
     public int[] advanceTrain_nextCount(int ms)
     {
-        int[] iaOr = new int[1 + Train.size()];
-        int iAt = 0;
+        int[] result = new int[1 + Train.size()];
+        int count = 0;
         while (ms > 0)
         {
             int step = 10000 - (int)(m_la[0] % 10000L);
@@ -734,7 +734,7 @@ internal partial class MainCanvas : Canvas
             step = Train.researchNextCount(limit);
             ms -= step;
             m_la[0] += step;
-            iaOr[0] = iaOr[0] + step;
+            result[0] = result[0] + step;
             for (int n = 0; n < Train.size(); n++)
             {
                 if (0 == Train.isArrange(n))
@@ -748,8 +748,8 @@ internal partial class MainCanvas : Canvas
                     if (0 == Train.m_SP[n])
                     {
                         takeTrain(n);
-                        iAt = 1 + iAt;
-                        iaOr[iAt] = n;
+                        count = 1 + count;
+                        result[count] = n;
                     }
                     continue;
                 }
@@ -771,22 +771,22 @@ internal partial class MainCanvas : Canvas
                     }
                     Train.m_SP[n] = newSpeed;
                 }
-                if (0 != Train.advance(n, (long)speed * (long)step + (long)accel * (long)step * step / 2L))
+                if (0 != Train.advance(n, (long)speed * step + (long)accel * step * step / 2L))
                 {
-                    iAt = 1 + iAt;
-                    iaOr[iAt] = n;
+                    count = 1 + count;
+                    result[count] = n;
                 }
                 m_la[2] = m_la[2] + cost * step;
                 Train.m_IncomeD[n] = Train.m_IncomeD[n] - cost * step;
                 Train.m_IncomeM[n] = Train.m_IncomeM[n] - cost * step;
                 Train.m_IncomeY[n] = Train.m_IncomeY[n] - cost * step;
             }
-            if (iAt > 0 || 0 == m_la[0] % 10000L)
+            if (count > 0 || 0 == m_la[0] % 10000L)
             {
                 break;
             }
         }
-        return TUJLib.arrayresize(iaOr, 1 + iAt);
+        return TUJLib.arrayresize(result, 1 + count);
     }
     public int advanceTrain_timeRequired(int v, int s)
     {
@@ -815,11 +815,11 @@ internal partial class MainCanvas : Canvas
     }
     public byte buyTrain()
     {
-        byte dis;
+        byte result;
         int cost = getCostTrain(m_iBuyTrain);
         if (m_la[1] + m_la[3] < cost)
         {
-            dis = 0;
+            result = 0;
         }
         else
         {
@@ -835,35 +835,35 @@ internal partial class MainCanvas : Canvas
             {
                 max = 40;
             }
-            int iSx;
-            for (iSx = 0; iSx < max; iSx++)
+            int slot;
+            for (slot = 0; slot < max; slot++)
             {
-                if (Train.size() <= iSx || -2 == Train.m_aRN[iSx * 2])
+                if (Train.size() <= slot || -2 == Train.m_aRN[slot * 2])
                 {
                     break;
                 }
             }
-            if (iSx == max)
+            if (slot == max)
             {
-                dis = 0;
+                result = 0;
             }
             else
             {
-                if (Train.size() <= iSx)
+                if (Train.size() <= slot)
                 {
-                    Train.resize(iSx + 1);
+                    Train.resize(slot + 1);
                 }
-                Train.m_n[iSx] = (short)number;
-                Train.m_aRN[iSx * 2] = -1;
-                Train.m_Typ[iSx] = (sbyte)m_iBuyTrain;
-                Train.m_Clr[iSx] = BuyTrainClr[m_iBuyTrain];
-                Train.m_IncomeD[iSx] = 0;
-                Train.m_IncomeM[iSx] = 0;
-                Train.m_IncomeY[iSx] = 0;
-                dis = 1;
+                Train.m_n[slot] = (short)number;
+                Train.m_aRN[slot * 2] = -1;
+                Train.m_Typ[slot] = (sbyte)m_iBuyTrain;
+                Train.m_Clr[slot] = BuyTrainClr[m_iBuyTrain];
+                Train.m_IncomeD[slot] = 0;
+                Train.m_IncomeM[slot] = 0;
+                Train.m_IncomeY[slot] = 0;
+                result = 1;
             }
         }
-        return dis;
+        return result;
     }
     public int getCostTrain(int n)
     {
@@ -1187,16 +1187,16 @@ internal partial class MainCanvas : Canvas
     }
     public byte isMouseClickL()
     {
-        byte dis;
+        byte result;
         if (-1 == m_iMouseL && 0 == m_bMouseClick && m_iMouseLY == m_iMouseY && m_iMouseLX == m_iMouseX)
         {
-            dis = 1;
+            result = 1;
         }
         else
         {
-            dis = 0;
+            result = 0;
         }
-        return dis;
+        return result;
     }
     public int checkWndKey(int iWnd)
     {
@@ -1475,19 +1475,19 @@ internal partial class MainCanvas : Canvas
                 }
             }
         }
-        int iRx = 0;
-        while (iRx < 400)
+        int planted = 0;
+        while (planted < 400)
         {
             int y = RND_get(176);
             int x = RND_get(176);
             if (2 == getMapTyp(y, x))
             {
                 setMapTyp(y, x, 3);
-                iRx = 1 + iRx;
+                planted = 1 + planted;
             }
         }
-        int iNx = 0;
-        while (iNx < 1000)
+        int spread = 0;
+        while (spread < 1000)
         {
             for (int y = 0; y < 176; y++)
             {
@@ -1500,7 +1500,7 @@ internal partial class MainCanvas : Canvas
                     if (3 == getMapTyp(y - 1, x) && 0 == RND_get(8) || (3 == getMapTyp(1 + y, x) && 0 == RND_get(8) || (3 == getMapTyp(y, x - 1) && 0 == RND_get(8) || 3 == getMapTyp(y, 1 + x) && 0 == RND_get(8))))
                     {
                         setMapTyp(y, x, 3);
-                        iNx = 1 + iNx;
+                        spread = 1 + spread;
                     }
                 }
             }
@@ -1521,8 +1521,8 @@ internal partial class MainCanvas : Canvas
                 }
             }
         }
-        int iOx = 0;
-        while (iOx < 48)
+        int offices = 0;
+        while (offices < 48)
         {
             int y = RND_get(122) + 8;
             int x = RND_get(122) + 8;
@@ -1531,20 +1531,20 @@ internal partial class MainCanvas : Canvas
                 if (getMapTyp(y - 1, x) >= 7 || getMapTyp(1 + y, x) >= 7 || getMapTyp(y, x - 1) >= 7 || getMapTyp(y, 1 + x) >= 7)
                 {
                     setMapTyp(y, x, RND_get(5) / 3 + 19);
-                    iOx = 1 + iOx;
+                    offices = 1 + offices;
                 }
             }
         }
         Rail.resize(0);
-        for (int iPx = 0; iPx < 30976; iPx++)
+        for (int i = 0; i < RndMap.Length; i++)
         {
-            RndMap[iPx] = (short)iPx;
+            RndMap[i] = (short)i;
         }
-        for (int iQx = 0; iQx < 30976; iQx++)
+        for (int i = 0; i < RndMap.Length; i++)
         {
-            short swap = RndMap[iQx];
-            int other = RND_get(30976);
-            RndMap[iQx] = RndMap[other];
+            short swap = RndMap[i];
+            int other = RND_get(RndMap.Length);
+            RndMap[i] = RndMap[other];
             RndMap[other] = swap;
         }
     }
@@ -1552,20 +1552,20 @@ internal partial class MainCanvas : Canvas
     {
         m_praBuilding[no * 2] = createPrimitive(ia, clr, 3);
         m_praBuilding[no * 2 + 1] = createPrimitive(ia, clr, 4);
-        Group dis = new Group();
+        Group result = new Group();
         if (null != m_praBuilding[no * 2])
         {
-            dis.addElement(m_praBuilding[no * 2]);
+            result.addElement(m_praBuilding[no * 2]);
         }
         if (null != m_praBuilding[no * 2 + 1])
         {
-            dis.addElement(m_praBuilding[no * 2 + 1]);
+            result.addElement(m_praBuilding[no * 2 + 1]);
         }
-        return dis;
+        return result;
     }
     public Primitive createPrimitive(int[] ia, int clr, int type)
     {
-        Primitive dis;
+        Primitive result;
         int corners;
         if (3 == type)
         {
@@ -1587,34 +1587,34 @@ internal partial class MainCanvas : Canvas
         }
         if (0 == count)
         {
-            dis = null;
+            result = null;
         }
         else
         {
-            dis = new Primitive(type, 2560, count);
-            int[] vertices = dis.getVertexArray();
-            int[] colors = dis.getColorArray();
-            int iKx = 0;
+            result = new Primitive(type, 2560, count);
+            int[] vertices = result.getVertexArray();
+            int[] colors = result.getColorArray();
+            int index = 0;
             int face = 0;
-            while (iKx < ia.Length)
+            while (index < ia.Length)
             {
-                if (ia[iKx] != corners)
+                if (ia[index] != corners)
                 {
-                    iKx = iKx + ia[iKx] * 3 + 1;
+                    index = index + ia[index] * 3 + 1;
                     continue;
                 }
-                for (int iQx = face * corners * 3; iQx < (1 + face) * corners * 3; iQx++)
+                for (int i = face * corners * 3; i < (1 + face) * corners * 3; i++)
                 {
-                    iKx = iKx + 1;
-                    vertices[iQx] = ia[iKx];
+                    index = index + 1;
+                    vertices[i] = ia[index];
                 }
                 colors[face] = clr;
                 face = 1 + face;
-                iKx = iKx + 1;
+                index = index + 1;
             }
-            createNormalArray(dis);
+            createNormalArray(result);
         }
-        return dis;
+        return result;
     }
     public Vector3D createNormalArray(int[] ia, int idx)
     {
@@ -1763,7 +1763,7 @@ internal partial class MainCanvas : Canvas
                 }
             }
             m_swa[0] = (short)(m_swa[0] + 1);
-            if (30976 == m_swa[0])
+            if (RndMap.Length == m_swa[0])
             {
                 m_swa[0] = 0;
             }
@@ -2052,20 +2052,20 @@ internal partial class MainCanvas : Canvas
     }
     public DJFont getDJFont()
     {
-        DJFont dis;
+        DJFont result;
         if (0 == m_sba[11] || m_iState < 11)
         {
-            dis = m_fontM;
+            result = m_fontM;
         }
         else if (m_sba[11] == 1)
         {
-            dis = m_fontS;
+            result = m_fontS;
         }
         else
         {
-            dis = m_fontT;
+            result = m_fontT;
         }
-        return dis;
+        return result;
     }
     public int getFontSize()
     {
@@ -2427,16 +2427,16 @@ internal partial class MainCanvas : Canvas
         {
             m_swa[5] = (short)(m_swa[5] + 1);
         }
-        byte dis;
+        byte result;
         if (oldSize == m_iBlockSize && (m_iBlockSize != minSize || a <= 0))
         {
-            dis = 0;
+            result = 0;
         }
         else
         {
-            dis = 1;
+            result = 1;
         }
-        return dis;
+        return result;
     }
     public void renewDiaPos()
     {
