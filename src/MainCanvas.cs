@@ -571,7 +571,7 @@ internal partial class MainCanvas : Canvas
         else
         {
             short ry = getRYfromMYC(y);
-            short rx = getRYfromMYC(x);
+            short rx = getRXfromMXC(x);
             Rail.division(ry, rx);
             result = Bunki.add(ry, rx);
         }
@@ -1618,8 +1618,8 @@ internal partial class MainCanvas : Canvas
     }
     public Vector3D createNormalArray(int[] ia, int idx)
     {
-        Vector3D first = new Vector3D((float)(ia[idx + 3] - ia[idx]), (float)(ia[idx + 4] - ia[idx + 1]), (float)(ia[idx + 5] - ia[idx + 2]));
-        Vector3D second = new Vector3D((float)(ia[idx + 6] - ia[idx]), (float)(ia[idx + 7] - ia[idx + 1]), (float)(ia[idx + 8] - ia[idx + 2]));
+        Vector3D first = new Vector3D(ia[idx + 3] - ia[idx], ia[idx + 4] - ia[idx + 1], ia[idx + 5] - ia[idx + 2]);
+        Vector3D second = new Vector3D(ia[idx + 6] - ia[idx], ia[idx + 7] - ia[idx + 1], ia[idx + 8] - ia[idx + 2]);
         first.cross(second);
         return first;
     }
@@ -2842,8 +2842,8 @@ internal partial class MainCanvas : Canvas
             viewWidth = viewWidth * getWidth() / getHeight();
         }
         g3.setParallelView(viewWidth, viewHeight);
-        Vector3D eye = new Vector3D((float)(m_swa[3] - 1000), (float)(m_swa[2] - 1000), 815f);
-        Vector3D target = new Vector3D((float)m_swa[3], (float)m_swa[2], 0f);
+        Vector3D eye = new Vector3D(m_swa[3] - 1000, m_swa[2] - 1000, 815f);
+        Vector3D target = new Vector3D(m_swa[3], m_swa[2], 0f);
         Vector3D up = new Vector3D(0f, 0f, 1f);
         m_trans.lookAt(eye, target, up);
         g3.setTransform(m_trans);
@@ -2859,7 +2859,7 @@ internal partial class MainCanvas : Canvas
             Light sun = new Light();
             sun.setMode(129);
             sun.setColor(16777215);
-            sun.setIntensity((float)(0.8199999928474426 - 3.24e+07 / (float)daylight / 11d));
+            sun.setIntensity((float)(0.82f - 3.24e+07 / (float)daylight / 11d));
             sun.setVector(new Vector3D((float)(-(float)fromNoon / 1000d / 60d / 60d), 2f, -3f));
             g3.addLight(sun, null);
         }
@@ -2921,7 +2921,7 @@ internal partial class MainCanvas : Canvas
             rail.translate((fx + tx) / 2, (fy + ty) / 2, 0f);
             rail.rotate(0f, 0f, 1f, TUJLib.getAngle(fy, fx, ty, tx));
             int length = TUJLib.getLength(fy, fx, ty, tx);
-            rail.scale((float)((float)length / 64d), 1f, 1f);
+            rail.scale((float)(length / 64d), 1f, 1f);
             g3.renderObject3D(m_prRail, rail);
         }
         if (0 == m_bTrainLock)
@@ -2965,9 +2965,7 @@ internal partial class MainCanvas : Canvas
     }
     public unsafe void putMsg(sbyte* s, int t)
     {
-        J_String str = new J_String(s);
-        J_String copy = new J_String(str);
-        putMsg(copy, t);
+        putMsg(new J_String(s), t);
     }
     public void putMsg(J_String s, int t)
     {
@@ -3110,58 +3108,30 @@ internal partial class MainCanvas : Canvas
     }
     public void readDIS(DataInputStream dis, long[] v)
     {
-        try
+        for (int i = 0; i < v.Length; i++)
         {
-            for (int i = 0; i < v.Length; i++)
-            {
-                v[i] = dis.readLong();
-            }
-        }
-        catch (System.Exception)
-        {
-            throw;
+            v[i] = dis.readLong();
         }
     }
     public void readDIS(DataInputStream dis, int[] v)
     {
-        try
+        for (int i = 0; i < v.Length; i++)
         {
-            for (int i = 0; i < v.Length; i++)
-            {
-                v[i] = dis.readInt();
-            }
-        }
-        catch (System.Exception)
-        {
-            throw;
+            v[i] = dis.readInt();
         }
     }
     public void readDIS(DataInputStream dis, short[] v)
     {
-        try
+        for (int i = 0; i < v.Length; i++)
         {
-            for (int i = 0; i < v.Length; i++)
-            {
-                v[i] = dis.readShort();
-            }
-        }
-        catch (System.Exception)
-        {
-            throw;
+            v[i] = dis.readShort();
         }
     }
     public void readDIS(DataInputStream dis, sbyte[] v)
     {
-        try
+        for (int i = 0; i < v.Length; i++)
         {
-            for (int i = 0; i < v.Length; i++)
-            {
-                v[i] = dis.readByte();
-            }
-        }
-        catch (System.Exception)
-        {
-            throw;
+            v[i] = dis.readByte();
         }
     }
     public long[] readDISAry(DataInputStream dis, long[] v)
@@ -3383,29 +3353,22 @@ internal partial class MainCanvas : Canvas
     }
     public void SPWrite(DataOutputStream dos, MTP mtp)
     {
-        try
+        writeDOS(dos, mtp.m_sName);
+        if (mtp.sb != null)
         {
-            writeDOS(dos, mtp.m_sName);
-            if (mtp.sb != null)
-            {
-                writeDOSAry(dos, mtp.sb);
-            }
-            if (mtp.sw != null)
-            {
-                writeDOSAry(dos, mtp.sw);
-            }
-            if (mtp.sdw != null)
-            {
-                writeDOSAry(dos, mtp.sdw);
-            }
-            if (mtp.sqw != null)
-            {
-                writeDOSAry(dos, mtp.sqw);
-            }
+            writeDOSAry(dos, mtp.sb);
         }
-        catch (System.Exception)
+        if (mtp.sw != null)
         {
-            throw;
+            writeDOSAry(dos, mtp.sw);
+        }
+        if (mtp.sdw != null)
+        {
+            writeDOSAry(dos, mtp.sdw);
+        }
+        if (mtp.sqw != null)
+        {
+            writeDOSAry(dos, mtp.sqw);
         }
     }
     public void setSaveAry(MTP[] mtpa)
