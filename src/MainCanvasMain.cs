@@ -1100,8 +1100,12 @@ internal partial class MainCanvas
                 {
                     Train.reverse(n);
                 }
-                else if (0 == Train.m_NP[n])
+                else if (0 == Train.m_NP[n] || Train.m_aRP[n * 2] <= 0 && 0 != Rail.isStop(Train.m_aRN[n * 2] ^ 0x4000))
                 {
+                    if (0 != Train.m_NP[n])
+                    {
+                        Train.reverse(n);
+                    }
                     int minutes = Form.m_DD[f * 48 + getDiaTime()];
                     if (0 != minutes && -1 != Form.getRail(f))
                     {

@@ -129,6 +129,25 @@ public class TrainTest
     }
 
     [Fact]
+    public void TrainStopsAtAPlatformOnTheLinesLastCellThenTurns()
+    {
+        Play p = new Play();
+        p.NewGame();
+        p.LayRail(88, 80, 88, 85);
+        p.BuildStation(89, 85);
+        int n = p.BuyAndPlace(88, 82, 0, 1);
+        int head = Train.m_aRN[n * 2];
+        bool stopped = false;
+        for (int i = 0; i < 60 && head == Train.m_aRN[n * 2]; i++)
+        {
+            p.Run(1);
+            stopped |= Train.m_SP[n] < 0;
+        }
+        Assert.True(stopped);
+        Assert.Equal(0x4000, head ^ Train.m_aRN[n * 2]);
+    }
+
+    [Fact]
     public void DeadEndsTurnTheTrainAndJunctionsFollowTheirDia()
     {
         Play p = new Play();
